@@ -27,6 +27,7 @@ namespace Lanroro
 			PlayGamesPlatform.DebugLogEnabled = false;
 			// Activated before any Social call, so Social routes to Play Games.
 			PlayGamesPlatform.Activate ();
+			GameCenter._FetchGameCenterRecords += FetchGameCenterRecords;
 			GameCenter._GetPlayerName += GetPlayerName;
 			GameCenter._ShowLeaderboardUI += ShowLeaderboardUI;
 			GameCenter._ShowAchievementsUI += ShowAchievementsUI;
@@ -50,6 +51,31 @@ namespace Lanroro
 			}
 			
 			UnityEngine.SocialPlatforms.GameCenter.GameCenterPlatform.ShowDefaultAchievementCompletionBanner(true);
+		}
+		
+		public void FetchGameCenterRecords(string leaderboardId, int playerScope, int timeScope)
+		{
+			ILeaderboard leaderboard = Social.CreateLeaderboard();
+			leaderboard.id = manager.GetLeaderboardId(leaderboardId);
+			leaderboard.userScope = (UserScope)playerScope;
+			leaderboard.timeScope = (TimeScope)timeScope;
+			leaderboard.LoadScores((bool success)=>{
+				if(success && leaderboard.localUserScore != null)
+				{
+					manager.OnGameCenterRecordFetched(new GameCenterRecord(){
+						rank = leaderboard.localUserScore.rank,
+						totalplayers = (int)leaderboard.maxRange,
+						score = (int)leaderboard.localUserScore.value,
+						leaderboard = leaderboardId,
+						playerscope = playerScope,
+						timescope = timeScope
+					});
+				}
+				else
+				{
+					manager.OnGameCenterRecordFetchedError("Can not load leaderboard " + leaderboardId);
+				}
+			});
 		}
 		
 		public string GetPlayerName()

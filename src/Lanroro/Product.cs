@@ -5,6 +5,12 @@ namespace Lanroro
 	[System.Serializable]
 	public class Product
 	{
+		public static class Type
+		{
+			public const int Consumable = 0;
+			public const int NonConsumable = 1;
+		}
+
 		public string id;
 		public string price;
 		public string title;

@@ -90,7 +90,7 @@ public class StorePluginGooglePlay : MonoBehaviour {
         StoreManager._CanMakePayments += CanMakePayments;
         StoreManager._FetchProducts += FetchProducts;
         StoreManager._Purchase += Purchase;
-        StoreManager._RestorePurchases += RestorePurchases;
+        StoreManager._RestorePurchases += () => RestorePurchases();
         StoreManager._CanRestore += CanRestore;
         StoreManager._NotifyFulfill += Consume;
         StoreFetchProductsTransaction.onStart += PJUtils.ShowProgressHUD;

@@ -7,6 +7,11 @@ namespace Lanroro
 {
 	public class StoreManager : SingletonAuto<StoreManager>
 	{
+		public static class Type
+		{
+			public const int CONSUMABLE = 0;
+		}
+
 		public static System.Func<bool> _CanMakePayments;
 		public static System.Action<string[]> _FetchProducts;
 		public static System.Action<string> _Purchase;

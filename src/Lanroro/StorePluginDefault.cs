@@ -41,7 +41,7 @@ public class StorePluginDefault : MonoBehaviour {
     }
 
     public static void RestorePurchases() {
-        GameObject.Find(StoreManager.Instance.name).SendMessage("OnRestored", string.Empty);
+        GameObject.Find(StoreManager.Instance.name).SendMessage("OnRestorDone", string.Empty);
     }
 
     public static bool IsProductReady(string identifier) {

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+namespace Lanroro
+{
+	/// <summary>
+	/// Instance is the live T; the first read makes a GameObject named after T holding it (its Awake runs
+	/// then), kept across level loads.
+	/// </summary>
+	public class SingletonAuto<T> : MonoBehaviour where T : MonoBehaviour
+	{
+		static T instance;
+
+		public static T Instance
+		{
+			get
+			{
+				if(instance == null)
+				{
+					// Found first, so a read from T's own Awake gets the object being made.
+					instance = FindObjectOfType(typeof(T)) as T;
+				}
+				if(instance == null)
+				{
+					GameObject go = new GameObject(typeof(T).Name);
+					DontDestroyOnLoad(go);
+					instance = go.AddComponent<T>();
+				}
+				return instance;
+			}
+		}
+	}
+}
