@@ -1,5 +1,6 @@
 // Stand-in for the Google Play Games plugin (namespace GooglePlayGames): a platform for Unity's Social API
-// that keeps in memory what is reported to it and answers from that. Nobody is signed in unless a test
+// that keeps in memory what is reported to it and answers from that, as the service does on a later frame
+// (the plugin's PlayGamesHelperObject runs the callbacks in its Update). Nobody is signed in unless a test
 // sets account (the Google account the device offers); while offline is set, reports and loads fail.
 // Scopes are not told apart: every player counts, for all time.
 using System;
@@ -16,6 +17,7 @@ namespace GooglePlayGames
 		public static string account;
 		public static bool offline;
 		static PlayGamesPlatform instance;
+		internal static List<Action> answers = new List<Action>();
 
 		string user;
 		/// <summary>Best score per leaderboard id and player.</summary>
@@ -35,6 +37,7 @@ namespace GooglePlayGames
 		public static PlayGamesPlatform Activate()
 		{
 			Social.Active = Instance;
+			new GameObject("PlayGamesHelperObject").AddComponent<PlayGamesHelperObject>();
 			return Instance;
 		}
 
@@ -45,8 +48,10 @@ namespace GooglePlayGames
 		public void Authenticate(Action<bool> callback)
 		{
 			user = account;
-			callback(user != null);
+			Answer(callback, user != null);
 		}
+
+		static void Answer(Action<bool> callback, bool success) { answers.Add(() => callback(success)); }
 
 		bool Online() { return IsAuthenticated() && !offline; }
 
@@ -58,7 +63,7 @@ namespace GooglePlayGames
 				long best;
 				if (!scores[board].TryGetValue(user, out best) || best < score) scores[board][user] = score;
 			}
-			callback(Online());
+			Answer(callback, Online());
 		}
 
 		public void ReportProgress(string achievementID, double progress, Action<bool> callback)
@@ -69,14 +74,14 @@ namespace GooglePlayGames
 				achievements.TryGetValue(achievementID, out old);
 				achievements[achievementID] = Math.Max(old, progress);
 			}
-			callback(Online());
+			Answer(callback, Online());
 		}
 
 		public void LoadAchievements(Action<IAchievement[]> callback)
 		{
 			var list = new List<IAchievement>();
 			if (Online()) foreach (var pair in achievements) list.Add(new Achievement { id = pair.Key, percentCompleted = pair.Value });
-			callback(list.ToArray());
+			answers.Add(() => callback(list.ToArray()));
 		}
 
 		public ILeaderboard CreateLeaderboard() { return new Leaderboard { platform = this }; }
@@ -111,7 +116,7 @@ namespace GooglePlayGames
 			{
 				if (!platform.Online())
 				{
-					callback(false);
+					Answer(callback, false);
 					return;
 				}
 				Dictionary<string, long> board;
@@ -125,8 +130,18 @@ namespace GooglePlayGames
 					foreach (var other in board.Values) if (other > mine) rank++;
 					localUserScore = new Score { rank = rank, value = mine };
 				}
-				callback(true);
+				Answer(callback, true);
 			}
+		}
+	}
+
+	public class PlayGamesHelperObject : MonoBehaviour
+	{
+		void Update()
+		{
+			var due = PlayGamesPlatform.answers.ToArray();
+			PlayGamesPlatform.answers.Clear();
+			foreach (var answer in due) answer();
 		}
 	}
 }
