@@ -14,8 +14,8 @@ using Xunit;
 /// <summary>Each test starts with no objects, static state reset and a save folder of its own.</summary>
 public abstract class GameTest
 {
-    protected const string Activity = "com.unity3d.player.UnityPlayer.currentActivity";
-    protected const string Utils = "com.lanroro.libs.Utils";
+    protected const string Activity = "com.unity3d.player.UnityPlayer.currentActivity.";
+    protected const string Utils = "com.lanroro.libs.Utils.";
     protected UserData user;
 
     protected GameTest()
@@ -74,5 +74,9 @@ public abstract class GameTest
         UnitySendMessageDispatcher.Dispatch(objectName, method, message.Replace('\'', '"'));
     }
 
-    protected static List<object[]> Calls(string method) { return AndroidJavaObject.calls.Where(c => c.method == method).Select(c => c.args).ToList(); }
+    /// <summary>The arguments of each call to the Java side's "class.member".</summary>
+    protected static List<object[]> Calls(string classMember)
+    {
+        return AndroidJavaObject.calls.Where(c => c.className + "." + c.method == classMember).Select(c => c.args).ToList();
+    }
 }
