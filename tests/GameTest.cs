@@ -24,21 +24,23 @@ public abstract class GameTest
         Application.persistentDataPath = Directory.CreateTempSubdirectory("game-test").FullName;
     }
 
+    /// <summary>The static fields of the game and the stand-ins as they were before any test ran.</summary>
+    static readonly Dictionary<FieldInfo, object> initial = new[] { typeof(GameObject).Assembly, typeof(UserData).Assembly }
+        .SelectMany(assembly => assembly.GetTypes()).Where(t => !t.Name.Contains('<') && !t.IsGenericTypeDefinition)
+        .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+        .Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
+
     /// <summary>A new start of the app: objects and static state are gone, the save folder stays.</summary>
     protected static void Restart()
     {
         foreach (var o in UnityEngine.Object.FindObjectsOfType<UnityEngine.Object>()) UnityEngine.Object.Destroy(o);
         var save = Application.persistentDataPath;
-        foreach (var assembly in new[] { typeof(GameObject).Assembly, typeof(UserData).Assembly })
-            foreach (var type in assembly.GetTypes().Where(t => !t.Name.Contains('<') && !t.IsGenericTypeDefinition))
-                foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (f.IsLiteral || f.IsInitOnly || f.FieldType.IsArray) continue;
-                    var value = f.GetValue(null);
-                    if (value is IList list) list.Clear();
-                    else if (value is IDictionary dict) dict.Clear();
-                    else f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-                }
+        foreach (var field in initial)
+        {
+            if (field.Value is IList list && !list.IsFixedSize) list.Clear();
+            if (field.Value is IDictionary dict) dict.Clear();
+            field.Key.SetValue(null, field.Value);
+        }
         Application.persistentDataPath = save;
     }
 
