@@ -6,19 +6,14 @@ namespace Lanroro
 	/// Instance is the live T; the first read makes a GameObject named after T holding it (its Awake runs
 	/// then), kept across level loads.
 	/// </summary>
-	public class SingletonAuto<T> : MonoBehaviour where T : MonoBehaviour
+	public class SingletonAuto<T> : Singleton<T> where T : MonoBehaviour
 	{
-		static T instance;
-
-		public static T Instance
+		public static new T Instance
 		{
 			get
 			{
-				if(instance == null)
-				{
-					// Found first, so a read from T's own Awake gets the object being made.
-					instance = FindObjectOfType(typeof(T)) as T;
-				}
+				// Found first, so a read from T's own Awake gets the object being made.
+				T instance = Singleton<T>.Instance;
 				if(instance == null)
 				{
 					GameObject go = new GameObject(typeof(T).Name);
