@@ -64,6 +64,18 @@ public class StoreTests : GameTest
         Assert.Equal("Products Request Failed", Calls(Utils + "ShowMessage")[0][1]);
     }
 
+    [Fact] // job 15: an answer just in time is not overtaken by the timeout
+    public void AnAnswerJustBeforeTheTimeoutSucceeds()
+    {
+        BootGooglePlay();
+        StoreFetchProductsTransaction.NewTransaction(() => result = "fetched", error => result = error);
+        Frames(9.8f);
+        Send("StoreManager", "GooglePlay_OnProductsFetched", "{}");
+        Frames(1f);
+        Assert.Equal("fetched", result);
+        Assert.Empty(Calls(Utils + "ShowMessage"));
+    }
+
     [Fact] // job 16
     public void APurchaseFetchesFirstThenGrantsAndThanks()
     {

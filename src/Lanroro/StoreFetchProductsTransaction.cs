@@ -51,7 +51,7 @@ namespace Lanroro
 
 		IEnumerator EndTransaction()
 		{
-			StopCoroutine("TimeOut");
+			StopCoroutine("Timeout");
 			yield return new WaitForSeconds(0.3f);
 
 			if(onEnd != null) onEnd();
