@@ -7,6 +7,10 @@ public class StoreTests : GameTest
     const string DefaultStore = "{'plugin': 'Lanroro.StorePluginDefault', 'disabled': true, 'products': {" +
         "'popstaradv.removeads': {'id': 'ads', 'price': '$1', 'type': 1}, 'gift': {'id': 'g', 'type': 1, 'free': true}, " +
         "'coins': {'id': 'c', 'price': '$2', 'type': 0, 'name': 'coins', 'count': 100}}}";
+    const string Packs = "{'plugin': 'Lanroro.StorePluginGooglePlay', 'products': {" +
+        "'coins.small': {'id': 'com.mygame.coins250', 'price': '$0.99', 'type': 0, 'name': 'coins', 'count': 250}, " +
+        "'coins.big': {'id': 'com.mygame.coins1200', 'price': '$3.99', 'type': 0, 'name': 'coins', 'count': 1200}, " +
+        "'world.two': {'id': 'com.mygame.world2', 'price': '$1.99', 'type': 1}}}";
     const string Disabled = "In-App Purchasing disabled";
     static StoreManager Store { get { return StoreManager.Instance; } }
     string result;
@@ -119,20 +123,23 @@ public class StoreTests : GameTest
         Assert.Equal("Restore Transactions Succeeded", Calls(Utils + "ShowMessage")[0][1]);
     }
 
-    [Fact] // job 17
+    [Fact] // job 17, with packs whose keys aren't their names
     public void GooglePlayRestoresEveryPageOfPurchases()
     {
+        Config("store_1.0", Packs);
         BootGooglePlay();
         StoreRestoreTransaction.NewTransaction(() => result = "restored", null);
         Engine.Step(0.1f);
         Assert.Null(Calls(Activity + "queryPurchases")[0][0]);
-        Send("StoreManager", "GooglePlay_OnPurchasesQueried", "{'ids': ['PRODUCT_ID_REMOVE_ADS'], 'datas': [" + Bought("PRODUCT_ID_REMOVE_ADS", "t1") + "], 'signs': ['s'], 'token': 'page2'}");
+        Send("StoreManager", "GooglePlay_OnPurchasesQueried", "{'ids': ['com.mygame.coins250', 'com.mygame.world2'], 'datas': [" +
+            Bought("com.mygame.coins250", "t1") + ", " + Bought("com.mygame.world2", "t2") + "], 'signs': ['s', 's'], 'token': 'page2'}");
         Assert.Equal("page2", Calls(Activity + "queryPurchases")[1][0]);
-        Send("StoreManager", "GooglePlay_OnPurchasesQueried", "{'ids': ['PRODUCT_ID_COINS'], 'datas': [" + Bought("PRODUCT_ID_COINS", "t2") + "], 'signs': ['s']}");
+        Send("StoreManager", "GooglePlay_OnPurchasesQueried", "{'ids': ['com.mygame.coins1200'], 'datas': [" + Bought("com.mygame.coins1200", "t3") + "], 'signs': ['s']}");
         Frames(0.4f);
         Assert.Equal("restored", result);
-        Assert.True(Store.IsPurchased("popstaradv.removeads"));
-        Assert.Equal(1000, Store.GetProductCount("coins"));
+        Assert.True(Store.IsPurchased("world.two"));
+        Assert.Equal(1450, Store.GetProductCount("coins"));
+        Assert.Equal(1450, user.data.coins);
     }
 
     [Fact] // job 18
@@ -163,27 +170,50 @@ public class StoreTests : GameTest
         Send("StoreManager", "GooglePlay_OnPurchased", "{'data': " + Bought("PRODUCT_ID_REMOVE_ADS", "t2") + ", 'sign': 's'}");
         Assert.Equal(1000, Store.GetProductCount("coins"));
         Assert.True(Store.IsPurchased("popstaradv.removeads"));
-        Assert.NotEmpty(Calls(Activity + "consume"));
-        Assert.All(Calls(Activity + "consume"), args => Assert.Equal(new object[] { "PRODUCT_ID_COINS", "t1" }, args));
+        Assert.Equal(new object[] { "PRODUCT_ID_COINS", "t1" }, Assert.Single(Calls(Activity + "consume")));
+    }
+
+    [Fact] // jobs 16, 19, 23: a pack whose key isn't its name
+    public void APackIsGrantedUnderItsNameAndConsumedOnceUnderItsOwnId()
+    {
+        Config("store_1.0", Packs);
+        BootGooglePlay();
+        StorePurchaseTransaction.NewTransaction("coins.small", key => result = key, null);
+        Engine.Step(0.1f);
+        Send("StoreManager", "GooglePlay_OnProductsFetched", "{'com.mygame.coins250': '$0.99'}");
+        Assert.Equal("com.mygame.coins250", Calls(Activity + "purchase")[0][0]);
+        for (int i = 0; i < 2; i++)
+            Send("StoreManager", "GooglePlay_OnPurchased", "{'data': " + Bought("com.mygame.coins250", "t1") + ", 'sign': 's'}");
+        Frames(0.4f);
+        Assert.Equal("coins.small", result);
+        Assert.Equal(250, user.data.coins);
+        Assert.Equal(250, Store.GetProductCount("coins"));
+        Assert.Equal(new object[] { "com.mygame.coins250", "t1" }, Assert.Single(Calls(Activity + "consume")));
+        Assert.Equal("Thank you!", Calls(Utils + "ShowMessage")[0][1]);
+        Assert.False(Store.IsBusying());
     }
 
     [Fact] // job 20
     public void AmazonGrantsPagedUpdatesAndTakesBackCancelledReceipts()
     {
         const string Amazon = "com.amazon.device.iap.PurchasingService.";
-        Config("store_1.0", DefaultStore.Replace("StorePluginDefault", "StorePluginAmazon"));
+        Config("store_1.0", Packs.Replace("StorePluginGooglePlay", "StorePluginAmazon").Replace("com.mygame.", "amzn."));
         Boot();
         Assert.Equal("StoreManager", Calls("com.lanroro.libs.AmazonIAP.setup")[0][1]);
         Assert.Single(Calls(Amazon + "getUserData"));
         Assert.False(Store.CanMakePayments());
         Send("StoreManager", "Amazon_OnUserDataFetched");
         Assert.True(Store.CanMakePayments());
+        Store.FetchProducts();
+        Assert.Equal("[\"amzn.coins250\",\"amzn.coins1200\",\"amzn.world2\"]", Calls("com.lanroro.libs.AmazonIAP.fetchProducts")[0][0]);
+        Send("StoreManager", "Amazon_OnProductsFetched", "{'amzn.coins250': '0,89 €'}");
+        Assert.Equal("0,89 €", Store.GetProductRealPrice("coins.small"));
 
-        Send("StoreManager", "Amazon_OnPurchaseUpdate", "{'hasMore': true, 'receipts': [{'identifier': 'c', 'receiptId': 'r1', 'isCanceled': false}]}");
-        Assert.Equal(100, Store.GetProductCount("coins"));
-        Assert.Equal(new object[] { "r1", "FULFILLED" }, Calls("com.lanroro.libs.AmazonIAP.notifyFulfillment")[0]);
+        Send("StoreManager", "Amazon_OnPurchaseUpdate", "{'hasMore': true, 'receipts': [{'identifier': 'amzn.coins250', 'receiptId': 'r1', 'isCanceled': false}]}");
+        Assert.Equal(250, Store.GetProductCount("coins"));
+        Assert.Equal(new object[] { "r1", "FULFILLED" }, Assert.Single(Calls("com.lanroro.libs.AmazonIAP.notifyFulfillment")));
         Assert.Equal(2, Calls(Amazon + "getPurchaseUpdates").Count);
-        Send("StoreManager", "Amazon_OnPurchased", "{'identifier': 'c', 'receiptId': 'r1', 'isCanceled': true}");
+        Send("StoreManager", "Amazon_OnPurchased", "{'identifier': 'amzn.coins250', 'receiptId': 'r1', 'isCanceled': true}");
         Assert.Equal(0, Store.GetProductCount("coins"));
     }
 }

@@ -221,7 +221,7 @@ namespace Lanroro
 			}, GameCenterConfig.FromDict);
 			if(config == null || config.plugin == null)
 			{
-				Debug.LogError("Can not parse store config!");
+				Debug.LogError("Can not parse gamecenter config!");
 				Application.Quit();
 				return;
 			}

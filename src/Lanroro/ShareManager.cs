@@ -36,7 +36,7 @@ namespace Lanroro
 			
 			if(config == null)
 			{
-				Debug.LogError("Can not parse fullscreen ads config!");
+				Debug.LogError("Can not parse share config!");
 				Application.Quit();
 				return;
 			}

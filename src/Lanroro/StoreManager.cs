@@ -285,8 +285,6 @@ namespace Lanroro
 
 			storeFile.content[identifier] += count;
 			storeFile.Save();
-
-			if(_NotifyFulfill != null) _NotifyFulfill(identifier, receipt);
 		}
 
 		// Called from plugins

@@ -29,7 +29,10 @@ namespace Lanroro
 		{
 			StoreManager._CanMakePayments += ()=>{ return available; };
 			StoreManager._CanRestore += ()=>{ return false; };
-			StoreManager._FetchProducts += FetchProducts;
+			StoreManager._FetchProducts += (string[] productKeys)=>
+			{
+				FetchProducts(System.Array.ConvertAll(productKeys, manager.GetIdentifier));
+			};
 			StoreManager._RestorePurchases += ()=>{};
 			StoreManager._Purchase += (string productKey)=>
 			{
