@@ -36,6 +36,16 @@ public class BootTests : GameTest
     }
 
     [Fact]
+    public void APluginThatCantBeFoundIsLeftOutAndTheNextLevelStillLoads()
+    {
+        foreach (var file in Directory.GetFiles(Application.streamingAssetsPath))
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, Path.GetFileName(file)), File.ReadAllText(file).Replace("\"Lanroro.", "\"Lanroro.Unknown"));
+        Boot();
+        Assert.Equal(1, Application.loadedLevel);
+        Assert.Null(StoreManager.Instance.GetComponent<StorePluginGooglePlay>());
+    }
+
+    [Fact]
     public void AConfigCopyInTheSaveFolderWinsOverTheShippedOne()
     {
         Config("share_1.0", "{'plugin': 'Lanroro.SharePluginDefault', 'review_link': 'http://review'}");

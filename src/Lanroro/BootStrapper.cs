@@ -4,8 +4,8 @@ namespace Lanroro
 {
 	/// <summary>
 	/// The game's start, placed in the first scene. Each manager's Awake raises boots and lowers it once
-	/// its plugin is attached; when all are back to 0 the next level loads, once. A manager that failed
-	/// keeps the game on the boot level.
+	/// its plugin is attached, or when the plugin named can't be found; when all are back to 0 the next
+	/// level loads, once. A manager whose config can't be parsed keeps the game on the boot level.
 	/// </summary>
 	public class BootStrapper : MonoBehaviour
 	{

@@ -26,8 +26,7 @@ namespace Lanroro
 
 		void Awake()
 		{
-			// The boot counter is only decremented when a plugin type resolves, so a bad config or
-			// unknown plugin leaves it raised.
+			// A config that can't be parsed leaves the boot counter raised.
 			BootStrapper.boots++;
 
 			var data = ConfigManager.Instance.ReadConfig(new ConfigDesc {
@@ -50,7 +49,11 @@ namespace Lanroro
 			// Throws if the config has no "plugin" key; a type name that does not resolve leaves
 			// no handlers attached.
 			Type type = Type.GetType(FullscreenAdsManager.config["plugin"]);
-			if (type == null) return;
+			if (type == null)
+			{
+				BootStrapper.boots--;
+				return;
+			}
 
 			gameObject.AddComponent(type);
 

@@ -246,7 +246,11 @@ namespace Lanroro
 			}
 
 			Type type = Type.GetType(config.plugin);
-			if (type == null) return;
+			if (type == null)
+			{
+				BootStrapper.boots--;
+				return;
+			}
 
 			gameObject.AddComponent(type);
 

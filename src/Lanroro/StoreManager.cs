@@ -65,6 +65,7 @@ namespace Lanroro
 			System.Type plugin = System.Type.GetType(config.plugin);
 			if (plugin == null)
 			{
+				BootStrapper.boots--;
 				return;
 			}
 
