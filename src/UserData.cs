@@ -66,7 +66,7 @@ public class UserData : MonoBehaviour
                 {
                     if (levelData!=null)
                     {
-                        _stars += (levelData.stars);
+                        _stars += levelData.stars;
                     }
                 }
             }
@@ -101,8 +101,8 @@ public class UserData : MonoBehaviour
 
 	public void FixSaveData () {
 		bool save = false;
-		// Grows the saved list up to the level count but never shrinks it. Line 180 needs at least
-		// one entry.
+		// Grows the saved list up to the level count but never shrinks it. The first
+		// level's check below needs at least one entry.
 		for (int i = data.levels.Count; i < gameData.levels.Length; i++) {
             data.levels.Add(new LevelState());
             save = true;
@@ -171,7 +171,7 @@ public class UserData : MonoBehaviour
             // An empty receipt skips this check and is always granted.
             if(!string.IsNullOrEmpty(receipt))
             {
-                string key = SingletonAuto<Lanroro.StoreManager>.Instance.GetReceiptKey(receipt);
+                string key = StoreManager.Instance.GetReceiptKey(receipt);
                 if(data.receipts.ContainsKey(key))
                 {
                     // Returning here grants nothing and does not raise onPurchased for a receipt
@@ -192,7 +192,7 @@ public class UserData : MonoBehaviour
             }
             else
             {
-                var p = SingletonAuto<StoreManager>.Instance.GetConfigProduct(productKey);
+                var p = StoreManager.Instance.GetConfigProduct(productKey);
                 if (p!=null)
                 {
                     if(p.type==StoreManager.Type.CONSUMABLE)
@@ -263,11 +263,11 @@ public class UserData : MonoBehaviour
     {
         _stars = -1;
 
-        SingletonAuto<GameCenter>.Instance.ReportAscScore("stars", stars);
+        GameCenter.Instance.ReportAscScore("stars", stars);
         for (int i = 0; i < achievementStars.Length; i++)
         {
             // Percent toward each goal, capped at 100: 45 stars against 60 gives 75.
-            SingletonAuto<GameCenter>.Instance.ReportAchievement("popstaradv.achievement" + (i + 1), (Mathf.Clamp01((float)stars / (float)achievementStars[i]) * 100f));
+            GameCenter.Instance.ReportAchievement("popstaradv.achievement" + (i + 1), Mathf.Clamp01(stars / achievementStars[i]) * 100f);
         }
     }
 
@@ -277,7 +277,7 @@ public class UserData : MonoBehaviour
         data.reviewed = true;
         data.coins += 3000;
         if(!mute) { 
-            Singleton<SoundManager>.Instance.PlaySound("Purchase");
+            SoundManager.Instance.PlaySound("Purchase");
         }
         Save();
     }

@@ -95,7 +95,7 @@ namespace Lanroro
 					,"Sign in with Google to view achievements and challenges with your friends!"
 					,"OK",
 					"Cancel",
-					SingletonAuto<GameCenter>.Instance.name,
+					GameCenter.Instance.name,
 					"Login");
 			}
 		}
@@ -110,7 +110,7 @@ namespace Lanroro
 					,"Sign in with Google to view achievements and challenges with your friends!"
 					,"OK",
 					"Cancel",
-					SingletonAuto<GameCenter>.Instance.name,
+					GameCenter.Instance.name,
 					"Login");
 			}
 		}
