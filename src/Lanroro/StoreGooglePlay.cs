@@ -25,17 +25,15 @@ public class GooglePurchaseData {
         if(null == dict)
             return null;
 
-        GooglePurchaseData googlePurchaseData = new GooglePurchaseData() {
+        return new GooglePurchaseData() {
             productId = (string)dict["productId"],
             orderId = (string)dict["orderId"],
             packageName = (string)dict["packageName"],
-            developerPayload = (string)dict.ValueOrDefault("developerPayload", (string)null),
+            developerPayload = (string)dict.ValueOrDefault("developerPayload", null),
             purchaseToken = (string)dict["purchaseToken"],
             purchaseState = Convert.ToInt32(dict["purchaseState"]),
             purchaseTime = Convert.ToInt64(dict["purchaseTime"]),
         };
-
-        return googlePurchaseData;
     }
 }
 
@@ -47,11 +45,10 @@ public class GooglePurchaseResult {
         if(null == dict)
             return null;
 
-        GooglePurchaseResult result = new GooglePurchaseResult() {
+        return new GooglePurchaseResult() {
             data = dict["data"].DeserializeObject<GooglePurchaseData>(GooglePurchaseData.FromDict),
             sign = (string)dict["sign"]
         };
-        return result;
     }
 }
 
@@ -65,13 +62,12 @@ public class GooglePurchases {
         if(null == dict)
             return null;
 
-        GooglePurchases purchases = new GooglePurchases() {
-            ids = (dict["ids"] as System.Collections.IList).DeserializeArray<string>((object o) => SerializeUtils.JsonToObject<string>(o)).ToArray(),
+        return new GooglePurchases() {
+            ids = (dict["ids"] as System.Collections.IList).DeserializeArray<string>(SerializeUtils.JsonToObject<string>).ToArray(),
             datas = (dict["datas"] as System.Collections.IList).DeserializeArray<GooglePurchaseData>(GooglePurchaseData.FromDict).ToArray(),
-            signs = (dict["signs"] as System.Collections.IList).DeserializeArray<string>((object o) => SerializeUtils.JsonToObject<string>(o)).ToArray(),
-            token = (string)dict.ValueOrDefault("token", (string)null)
+            signs = (dict["signs"] as System.Collections.IList).DeserializeArray<string>(SerializeUtils.JsonToObject<string>).ToArray(),
+            token = (string)dict.ValueOrDefault("token", null)
         };
-        return purchases;
     }
 }
 
@@ -79,7 +75,7 @@ public class StorePluginGooglePlay : MonoBehaviour {
     StoreManager _manager = null;
     public StoreManager manager {
         get {
-            if(null == (_manager)) {
+            if(null == _manager) {
                 _manager = GetComponent<StoreManager>();
             }
             return _manager;
@@ -141,7 +137,7 @@ public class StorePluginGooglePlay : MonoBehaviour {
         }
 
         Debug.Log(json);
-        Dictionary<string, string> prices = json.DeserializeDictionaryFromJson<string>((object o) => SerializeUtils.JsonToObject<string>(o));
+        Dictionary<string, string> prices = json.DeserializeDictionaryFromJson<string>(SerializeUtils.JsonToObject<string>);
         Dictionary<string, string> products = new Dictionary<string, string>();
         foreach(var kv in prices) {
             products[manager.GetProductKey(kv.Key)] = kv.Value;
@@ -162,7 +158,7 @@ public class StorePluginGooglePlay : MonoBehaviour {
         }
         else {
             //  NOTE: Consume here if never want to restore purchases for Consumable items.
-            manager.OnPurchasedWithReceipt(productKey, googlePurchaseResult.data.purchaseToken);;
+            manager.OnPurchasedWithReceipt(productKey, googlePurchaseResult.data.purchaseToken);
         }
     }
 
@@ -350,11 +346,8 @@ public class StoreRestoreTransaction : MonoBehaviour {
             return;
         }
 
-        GameObject restoreTransaction = new GameObject("RestoreTransaction") {
-            transform = {
-                parent = StoreManager.Instance.transform
-            }
-        };
+        GameObject restoreTransaction = new GameObject("RestoreTransaction");
+        restoreTransaction.transform.parent = StoreManager.Instance.transform;
         StoreRestoreTransaction restoreTransactionComponent = restoreTransaction.AddComponent<StoreRestoreTransaction>();
         if(null != successHandler) {
             restoreTransactionComponent.onSuccess += successHandler;

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Security.Cryptography;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Lanroro
 {
@@ -160,7 +161,7 @@ namespace Lanroro
 
 		public bool FetchProducts()
 		{
-			return FetchProducts(System.Linq.Enumerable.ToArray(config.products.Keys));
+			return FetchProducts(config.products.Keys.ToArray());
 		}
 
 		public string GetIdentifier(string productKey)
@@ -351,7 +352,7 @@ namespace Lanroro
 				var productConfig = GetConfigProduct(productKey);
 				if(productConfig != null && IsReceiptAvailable(receipt))
 				{
-					if(productConfig.type == 0)
+					if(productConfig.type == Product.Type.Consumable)
 					{
 						BonuseProduct(productConfig.name, productConfig.count, receipt);
 						MarkReceipt(receipt, productConfig.count);

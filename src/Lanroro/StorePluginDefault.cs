@@ -30,7 +30,7 @@ public class StorePluginDefault : MonoBehaviour {
 
     public static void FetchProducts(string[] productKeys) {
         Dictionary<string, string> products = new Dictionary<string, string>();
-        foreach(System.Collections.Generic.KeyValuePair<string, Product> p in StoreManager.config.products) {
+        foreach(KeyValuePair<string, Product> p in StoreManager.config.products) {
             products[p.Key] = p.Value.price;
         }
         GameObject.Find(StoreManager.Instance.name).SendMessage("OnProductsFetched", products);
