@@ -130,13 +130,11 @@ namespace Lanroro
 			// Setup runs on the UI thread and replays create, start and resume because the SDK is
 			// started after the activity already exists.
 			AndroidHelper.RunOnUiThread(() => {
-				var cb = new AndroidJavaClass("com.lanroro.libs.ChartBoost");
-				cb.CallStatic("setup", AndroidHelper.activity, target, key, secret);
-				// Uses the static Chartboost class property, not the local wrapper of the same
-				// name.
-				FullscreenAdsPluginAndroid.cb.CallStatic("onCreate", AndroidHelper.activity);
-				FullscreenAdsPluginAndroid.cb.CallStatic("onStart", AndroidHelper.activity);
-				FullscreenAdsPluginAndroid.cb.CallStatic("onResume", AndroidHelper.activity);
+				var wrapper = new AndroidJavaClass("com.lanroro.libs.ChartBoost");
+				wrapper.CallStatic("setup", AndroidHelper.activity, target, key, secret);
+				cb.CallStatic("onCreate", AndroidHelper.activity);
+				cb.CallStatic("onStart", AndroidHelper.activity);
+				cb.CallStatic("onResume", AndroidHelper.activity);
 			});
 		}
 

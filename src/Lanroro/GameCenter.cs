@@ -52,7 +52,7 @@ namespace Lanroro
 			if(dict == null) return null;
 
 			// Every key must be present; a missing key throws rather than defaulting.
-			GameCenterRecord record = new GameCenterRecord {
+			return new GameCenterRecord {
 				rank = Convert.ToInt32(dict["rank"]),
 				totalplayers = Convert.ToInt32(dict["totalplayers"]),
 				score = Convert.ToInt32(dict["score"]),
@@ -60,7 +60,6 @@ namespace Lanroro
 				timescope = Convert.ToInt32(dict["timescope"]),
 				playerscope = Convert.ToInt32(dict["playerscope"]),
 			};
-			return record;
 		}
 	}
 
@@ -114,14 +113,13 @@ namespace Lanroro
 			var dict = obj as Dictionary<string,object>;
 			if(dict == null) return null;
 
-			GameCenterConfig o = new GameCenterConfig {
+			return new GameCenterConfig {
 				plugin = (string)dict["plugin"],
 				leaderboards = SerializeUtils.DeserializeDictionary<string>(
 					dict["leaderboards"] as IDictionary, SerializeUtils.JsonToObject<string>),
 				achievements = SerializeUtils.DeserializeDictionary<string>(
 					dict["achievements"] as IDictionary, SerializeUtils.JsonToObject<string>)
 			};
-			return o;
 		}
 	}
 
@@ -283,12 +281,12 @@ namespace Lanroro
 
 		public void ReportAscScore(string leaderboardId, int score)
 		{
-			ReportAscScore (leaderboardId, (long)score, true);
+			ReportAscScore (leaderboardId, score, true);
 		}
 
 		public void ReportDescScore(string leaderboardId, int score)
 		{
-			ReportDescScore (leaderboardId, (long)score, true);
+			ReportDescScore (leaderboardId, score, true);
 		}
 
 		public void ReportAchievement(string achievementId, float progress)

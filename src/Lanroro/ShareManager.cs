@@ -169,10 +169,10 @@ namespace Lanroro
 			{
 				weixinTitle = title;
 				weixinDesc = desc;
-				PJUtils.ShowAlert(LocalizeExtentsion.LOCALIZE(this, "Share to Weixin"),
+				PJUtils.ShowAlert(this.LOCALIZE("Share to Weixin"),
 				                         string.Empty,
-				                         LocalizeExtentsion.LOCALIZE(this, "Share to Friends"),
-				                         LocalizeExtentsion.LOCALIZE(this, "Share to Timeline"),
+				                         this.LOCALIZE("Share to Friends"),
+				                         this.LOCALIZE("Share to Timeline"),
 				                         name,
 				                         "OnWeixinChoose");
 			}
